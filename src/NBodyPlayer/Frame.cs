@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace NBodyPlayer
+{
+    public class Frame : List<Body>
+    {
+        public Frame()
+            : base()
+        {
+        }
+    }
+}
