@@ -135,8 +135,8 @@ namespace NBodyPlayer
                 graphics.DrawString("Time  = " + (frameIndex * frameInterval) + "ms", Font, Brushes.Black, Font.Height, Font.Height * 2);
             }
 
-            int originX = Width / 2;
-            int originY = Height / 2;
+            int originX = ClientSize.Width / 2;
+            int originY = ClientSize.Height / 2;
 
             Frame frame = frames[frameIndex];
             foreach (Body body in frame)
