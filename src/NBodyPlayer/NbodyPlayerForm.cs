@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -56,13 +57,13 @@ namespace NBodyPlayer
                     if (components.Length != 3)
                         continue;
 
-                    if (!float.TryParse(components[0], out mass))
+                    if (!float.TryParse(components[0], NumberStyles.Float, CultureInfo.InvariantCulture, out mass))
                         continue;
 
-                    if (!float.TryParse(components[1], out xPosition))
+                    if (!float.TryParse(components[1], NumberStyles.Float, CultureInfo.InvariantCulture, out xPosition))
                         continue;
 
-                    if (!float.TryParse(components[2], out yPosition))
+                    if (!float.TryParse(components[2], NumberStyles.Float, CultureInfo.InvariantCulture, out yPosition))
                         continue;
 
                     Body body = new Body(mass, new PointF(xPosition, yPosition));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -33,17 +34,27 @@ namespace NBodyPlayer.Tests
         [Fact]
         public void PlaysNumberedPlotFilesInOrderAndLoops()
         {
-            File.WriteAllText(Path.Combine(folder, "NBody_2.txt"), "20,-100,0\n20,100,0,5\n");
+            File.WriteAllText(Path.Combine(folder, "NBody_2.txt"), "20.5,-100.5,0\n20,100,0,5\n");
             File.WriteAllText(Path.Combine(folder, "NBody_10.txt"), "20,0,0\n");
             File.WriteAllText(Path.Combine(folder, "NBody_x.txt"), "20,0,100\n");
             File.WriteAllText(Path.Combine(folder, "other.txt"), "20,0,-100\n");
 
-            using (NBodyPlayerForm form = new NBodyPlayerForm(400, 300, 200, folder))
+            // Plot files write decimals with a point, whatever the user's culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                form.Show();
-                Assert.Equal("10000", DiscsAt(form));
-                Assert.True(WaitForDiscs(form, "01000"), "the second frame never showed");
-                Assert.True(WaitForDiscs(form, "10000"), "the first frame never came back");
+                using (NBodyPlayerForm form = new NBodyPlayerForm(400, 300, 200, folder))
+                {
+                    form.Show();
+                    Assert.Equal("10000", DiscsAt(form));
+                    Assert.True(WaitForDiscs(form, "01000"), "the second frame never showed");
+                    Assert.True(WaitForDiscs(form, "10000"), "the first frame never came back");
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
