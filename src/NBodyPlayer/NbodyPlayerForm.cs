@@ -53,17 +53,17 @@ namespace NBodyPlayer
                 string[] lines = File.ReadAllLines(sourceFile);
                 foreach (string line in lines)
                 {
-                    string[] components = line.Split(fieldDelimiter);
-                    if (components.Length != 3)
+                    string[] fields = line.Split(fieldDelimiter);
+                    if (fields.Length != 3)
                         continue;
 
-                    if (!float.TryParse(components[0], NumberStyles.Float, CultureInfo.InvariantCulture, out mass))
+                    if (!float.TryParse(fields[0], NumberStyles.Float, CultureInfo.InvariantCulture, out mass))
                         continue;
 
-                    if (!float.TryParse(components[1], NumberStyles.Float, CultureInfo.InvariantCulture, out xPosition))
+                    if (!float.TryParse(fields[1], NumberStyles.Float, CultureInfo.InvariantCulture, out xPosition))
                         continue;
 
-                    if (!float.TryParse(components[2], NumberStyles.Float, CultureInfo.InvariantCulture, out yPosition))
+                    if (!float.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out yPosition))
                         continue;
 
                     Body body = new Body(mass, new PointF(xPosition, yPosition));
