@@ -97,10 +97,10 @@ namespace NBodyPlayer
 
         private void UpdateScaleFactor()
         {
-            float width = (float)ClientSize.Width / (float)viewWidth;
-            float height = (float)ClientSize.Height / (float)viewHeight;
+            float widthScale = (float)ClientSize.Width / viewWidth;
+            float heightScale = (float)ClientSize.Height / viewHeight;
 
-            scaleFactor = Math.Min(width, height);
+            scaleFactor = Math.Min(widthScale, heightScale);
         }
 
         private void OnLoad(object sender, EventArgs eventArgs)
