@@ -4,9 +4,5 @@ namespace NBodyPlayer
 {
     public class Frame : List<Body>
     {
-        public Frame()
-            : base()
-        {
-        }
     }
 }
